@@ -116,6 +116,10 @@ internal static class Program {
         }
     }
 
+    public static bool CollidersOn(FVRFireArm gun) {
+        return gun.GetComponentsInChildren<Collider>().All(c => c.enabled);
+    }
+
     static string Emptied(SingleActionRevolver revolver) {
         string emptied = string.Join(", ", Enumerable.Range(0, 6).Where(i => !revolver.Cylinder.Chambers[i].IsFull));
         return emptied.Length == 0 ? "none" : emptied;
@@ -127,10 +131,10 @@ internal static class Program {
         HarshRecoilController recoil = Pistol(hand);
         recoil.weapon.FChambers[0].IsSpent = true;
         Frames(recoil, 1);
-        bool collidersOn = recoil.weapon.GetComponentsInChildren<Collider>().All(c => c.enabled);
+        bool collidersOn = CollidersOn(recoil.weapon);
         Frames(recoil, 23);
         Console.WriteLine("1. Harsh recoil: velocity " + recoil.weapon.RootRigidbody.velocity + ", still held " + recoil.weapon.IsHeld
-            + ", colliders on after the shot " + collidersOn + ", 0.25 s later " + recoil.weapon.GetComponentsInChildren<Collider>().All(c => c.enabled));
+            + ", colliders on after the shot " + collidersOn + ", 0.25 s later " + CollidersOn(recoil.weapon));
 
         ManualChamberLoad loader = Loader();
         FVRFireArmRound round = Offer(loader, hand, FireArmRoundType.a12g_Shotgun);

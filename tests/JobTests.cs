@@ -13,10 +13,6 @@ public class JobTests {
         return recoil;
     }
 
-    static bool CollidersOn(HarshRecoilController recoil) {
-        return recoil.weapon.GetComponentsInChildren<Collider>().All(c => c.enabled);
-    }
-
     [Fact]
     public void HarshRecoil_OneHandedShotKnocksThePistolOutOfTheHand() {
         HarshRecoilController recoil = FiredPistol(null);
@@ -32,14 +28,14 @@ public class JobTests {
     public void HarshRecoil_TwoHandsKeepThePistolAndCollidersComeBackAfterAQuarterSecond() {
         HarshRecoilController twoHanded = FiredPistol(new GameObject("AltGrip").AddComponent<FVRInteractiveObject>());
         Assert.True(twoHanded.weapon.IsHeld);
-        Assert.True(CollidersOn(twoHanded));
+        Assert.True(Program.CollidersOn(twoHanded.weapon));
         Assert.Equal(0f, twoHanded.weapon.RootRigidbody.velocity.z);
 
         HarshRecoilController oneHanded = FiredPistol(null);
         Program.Frames(oneHanded, 22);
-        Assert.False(CollidersOn(oneHanded));
+        Assert.False(Program.CollidersOn(oneHanded.weapon));
         Program.Frames(oneHanded, 1);
-        Assert.True(CollidersOn(oneHanded));
+        Assert.True(Program.CollidersOn(oneHanded.weapon));
     }
 
     [Fact]
