@@ -27,8 +27,8 @@ namespace UnityEngine {
 
         // Angle in degrees between two directions.
         public static float Angle(Vector3 from, Vector3 to) {
-            double cos = Dot(from, to) / Math.Sqrt(Dot(from, from) * Dot(to, to));
-            return (float)(Math.Acos(Math.Max(-1.0, Math.Min(1.0, cos))) * 180.0 / Math.PI);
+            float cos = Dot(from, to) / (float)Math.Sqrt(Dot(from, from) * Dot(to, to));
+            return (float)(Math.Acos(Mathf.Clamp(cos, -1f, 1f)) * 180.0 / Math.PI);
         }
 
         public override string ToString() { return string.Format("({0:F3}, {1:F3}, {2:F3})", x, y, z); }
