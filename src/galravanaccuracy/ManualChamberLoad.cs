@@ -114,9 +114,9 @@ internal class ManualChamberLoad : FVRInteractiveObject {
         // Drop out due to gravity
         if (chamber.IsFull && !chamber.IsSpent && chamber.IsAccessible && !IsHeld && m_loadingRound == null) {
             // Get angle between chamber forward direction and Vector3.up
-            float dotProduct = Vector3.Angle(chamber.transform.forward, Vector3.up);
+            float angleFromUp = Vector3.Angle(chamber.transform.forward, Vector3.up);
             
-            if (dotProduct > 110f) {
+            if (angleFromUp > 110f) {
                 m_gravitySlideZ -= Time.deltaTime * 0.2f;
                 if (m_gravitySlideZ <= extractThreshold) {
                     PlaySound(AudEvent_ShellOut);

@@ -66,8 +66,8 @@ internal class ManualRevolverEjectorRod : FVRInteractiveObject {
             }
         } else if (held && m_hand != null) {
             // Slide towards closest valid point towards rod
-            Vector3 targetLocalPos = GetClosestValidPoint(Point_Rod_Forward.position, Point_Rod_Rearward.position, m_hand.Input.Pos);
-            targetRodZ = Revolver.transform.InverseTransformPoint(targetLocalPos).z;
+            Vector3 targetPos = GetClosestValidPoint(Point_Rod_Forward.position, Point_Rod_Rearward.position, m_hand.Input.Pos);
+            targetRodZ = Revolver.transform.InverseTransformPoint(targetPos).z;
             m_curSpeed = 0f;
             m_rodZ = Mathf.MoveTowards(m_rodZ, targetRodZ, Speed_Held * Time.deltaTime);
         } else {
