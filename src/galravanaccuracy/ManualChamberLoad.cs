@@ -183,9 +183,9 @@ internal class ManualChamberLoad : FVRInteractiveObject {
     private void PlaySound(AudioEvent aud) {
         if (aud != null) {
             if (chamber != null && chamber.Firearm != null) {
-                chamber.Firearm.PlayAudioAsHandling(aud, base.transform.position);
+                chamber.Firearm.PlayAudioAsHandling(aud, transform.position);
             } else {
-                SM.PlayCoreSound(FVRPooledAudioType.GenericClose, aud, base.transform.position);
+                SM.PlayCoreSound(FVRPooledAudioType.GenericClose, aud, transform.position);
             }
         }
     }

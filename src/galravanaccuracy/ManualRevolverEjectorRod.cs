@@ -128,7 +128,7 @@ internal class ManualRevolverEjectorRod : FVRInteractiveObject {
 
     private void PlaySound(AudioEvent aud) {
         if (aud != null && Revolver != null) {
-            (Revolver as FVRFireArm).PlayAudioAsHandling(aud, base.transform.position);
+            Revolver.PlayAudioAsHandling(aud, transform.position);
         }
     }
 }
