@@ -144,10 +144,8 @@ internal class ManualChamberLoad : FVRInteractiveObject {
             if (hand != null) {
                 PlaySound(AudEvent_ShellInStart);
                 m_loadingRound = round;
-                Vector3 tempLocalPosHand = ChamberSeatedPoint.InverseTransformPoint(hand.transform.position);
-                m_handStartLocalZ = tempLocalPosHand.z;
-                Vector3 tempLocalPosRound = ChamberSeatedPoint.InverseTransformPoint(m_loadingRound.transform.position);
-                m_roundStartLocalZ = tempLocalPosRound.z;
+                m_handStartLocalZ = ChamberSeatedPoint.InverseTransformPoint(hand.transform.position).z;
+                m_roundStartLocalZ = ChamberSeatedPoint.InverseTransformPoint(m_loadingRound.transform.position).z;
                 if (debug) Debug.Log("ManualChamberLoad: Round entered loading zone. Restricting path.");
             }
         }
@@ -162,8 +160,7 @@ internal class ManualChamberLoad : FVRInteractiveObject {
         if (chamber != null && chamber.IsFull && chamber.IsAccessible) {
             PlaySound(AudEvent_ShellOutStart);
             m_isExtracting = true;
-            Vector3 tempLocalPos = ChamberSeatedPoint.InverseTransformPoint(hand.transform.position);
-            m_handStartLocalZ = tempLocalPos.z;
+            m_handStartLocalZ = ChamberSeatedPoint.InverseTransformPoint(hand.transform.position).z;
             float startZ = 0f;
             if (chamber.ProxyRound != null) {
                 startZ = chamber.ProxyRound.localPosition.z;
